@@ -109,9 +109,9 @@ class funsystem
 
     //Authentication 校验扇区的密码
      [DllImport("QSApi.dll")]
-     public static extern short QS_MF_Authentication_Pass(IntPtr DeviceHandle, byte byteCardMode, byte Sector, [In] byte Key);
+     public static extern short QS_MF_Authentication_Pass(IntPtr DeviceHandle, byte byteCardMode, byte Sector, [In] byte[] Key);
      /// <summary>
-     /// The key is a string here, while QS_MF_Authentication_Pass takes a single byte.
+     /// The key is a string of hex digits here, while QS_MF_Authentication_Pass takes its bytes.
      /// </summary>
      [DllImport("QSApi.dll")]
      public static extern short QS_MF_Authentication_Pass_Hex(IntPtr DeviceHandle, byte byteCardMode, byte Sector, [In] string Key);

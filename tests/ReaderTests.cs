@@ -101,6 +101,15 @@ public class ReaderTests : IDisposable
     }
 
     [Fact]
+    public void AuthenticatesWithKeyBytesOrHex()
+    {
+        Authenticate(4);
+        Ok(QS_MF_Authentication_Pass(h, 0, 3, Convert.FromHexString(Key)));
+        Assert.Equal(Trailer, Read(QS_MF_Read_Hex(h, 15, data)));
+        Assert.NotEqual(0, QS_MF_Authentication_Pass(h, 0, 3, new byte[6]));
+    }
+
+    [Fact]
     public void ReadsBlockAsBytesOrHex()
     {
         Authenticate(5);
